@@ -119,6 +119,16 @@ internal struct CIniFile
     }
 }
 
+/// <summary>
+/// The 536-byte block that the flashing engine and its GUI share; CSWFlashLib reaches it only
+/// through byte offsets.
+/// </summary>
+[NativeCppClass]
+[StructLayout(LayoutKind.Sequential, Size = 536)]
+public struct CFlashCommonData
+{
+}
+
 namespace std
 {
     [NativeCppClass]
