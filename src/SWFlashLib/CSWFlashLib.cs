@@ -272,19 +272,10 @@ namespace SWFlashLib
 				*(int *) m_psSWFData = aiPortList.Length;
 				_m_psSWFData.iNumOfModems = aiPortList.Length;
 				int num = 0;
-				int num2 = 0;
-				// num walks modem slots and num2 walks ports, so slot i takes a port only when the
-				// next unused port equals i. With {0,2,3}, slot 0 gets 0, slot 1 finds no match,
-				// slot 2 gets 2, and port 3 is never stored. Slots without a match keep their
-				// previous native port.
 				while (num < aiPortList.Length)
 				{
-					if (num == aiPortList[num2])
-					{
-						_m_psSWFData.asModemInfoList[num].iGDLPortNumber = aiPortList[num2];
-						*(int *) ((int)m_psSWFData + 4 + num * 48) = aiPortList[num2];
-						num2 = num2 + 1;
-					}
+					_m_psSWFData.asModemInfoList[num].iGDLPortNumber = aiPortList[num];
+					*(int *) ((int)m_psSWFData + 4 + num * 48) = aiPortList[num];
 					num = num + 1;
 				}
 			}
