@@ -105,12 +105,12 @@ internal static unsafe class Module1
 		FreeNative(previous);
 	}
 
-	public static void axu(NativeBuffer * target, NativeBuffer * source)
+	public static void CopyNativeBuffer(NativeBuffer * target, NativeBuffer * source)
 	{
 		*target = *source;
 	}
 
-	public static void axv(NativeBuffer * target)
+	public static void DestroyNativeBuffer(NativeBuffer * target)
 	{
 		*target = default(NativeBuffer);
 	}
@@ -118,43 +118,43 @@ internal static unsafe class Module1
 	/// <summary>
 	/// The target gets its own copy of the source's text.
 	/// </summary>
-	public static void ayr(NativeHandle * target, NativeHandle * source)
+	public static void CopyNativeHandle(NativeHandle * target, NativeHandle * source)
 	{
 		*(int *) target = 0;
 		AssignAnsiString(target, GetAnsiChars(source));
 	}
 
-	public static void azg(NativeHandle * target)
+	public static void DestroyNativeHandle(NativeHandle * target)
 	{
 		AssignAnsiString(target, null);
 	}
 
-	public static void ajp(NativeCell * target, NativeCell * source)
+	public static void CopyNativeCell(NativeCell * target, NativeCell * source)
 	{
 		*target = *source;
 	}
 
-	public static void avx(NativeValue * target, NativeValue * source)
+	public static void CopyNativeValue(NativeValue * target, NativeValue * source)
 	{
 		*target = *source;
 	}
 
-	public static void ape(CIniFile.IniKey * target, CIniFile.IniKey * source)
+	public static void CopyIniKey(CIniFile.IniKey * target, CIniFile.IniKey * source)
 	{
 		*target = *source;
 	}
 
-	public static void apf(CIniFile.IniKey * target)
+	public static void DestroyIniKey(CIniFile.IniKey * target)
 	{
 		*target = default(CIniFile.IniKey);
 	}
 
-	public static void apo(NativeNode * target, NativeNode * source)
+	public static void CopyNativeNode(NativeNode * target, NativeNode * source)
 	{
 		*target = *source;
 	}
 
-	public static void apw(NativeItem * target, NativeItem * source)
+	public static void CopyNativeItem(NativeItem * target, NativeItem * source)
 	{
 		*target = *source;
 	}

@@ -22,13 +22,13 @@ namespace std
         [SpecialName]
         public static unsafe void CopyFrom(NativeBuffer* target, NativeBuffer* source)
         {
-            Module1.axu(target, source);
+            Module1.CopyNativeBuffer(target, source);
         }
 
         [SpecialName]
         public static unsafe void Destroy(NativeBuffer* target)
         {
-            Module1.axv(target);
+            Module1.DestroyNativeBuffer(target);
         }
     }
 }
@@ -47,13 +47,13 @@ namespace ATL
         [SpecialName]
         public static unsafe void CopyFrom(NativeHandle* target, NativeHandle* source)
         {
-            Module1.ayr(target, source);
+            Module1.CopyNativeHandle(target, source);
         }
 
         [SpecialName]
         public static unsafe void Destroy(NativeHandle* target)
         {
-            Module1.azg(target);
+            Module1.DestroyNativeHandle(target);
         }
     }
 }
@@ -68,7 +68,7 @@ namespace std
         [SpecialName]
         public static unsafe void CopyFrom(NativeCell* target, NativeCell* source)
         {
-            Module1.ajp(target, source);
+            Module1.CopyNativeCell(target, source);
         }
     }
 }
@@ -83,7 +83,7 @@ namespace std
         [SpecialName]
         public static unsafe void CopyFrom(NativeValue* target, NativeValue* source)
         {
-            Module1.avx(target, source);
+            Module1.CopyNativeValue(target, source);
         }
     }
 }
@@ -108,13 +108,13 @@ internal struct CIniFile
         [SpecialName]
         public static unsafe void CopyFrom(IniKey* target, IniKey* source)
         {
-            Module1.ape(target, source);
+            Module1.CopyIniKey(target, source);
         }
 
         [SpecialName]
         public static unsafe void Destroy(IniKey* target)
         {
-            Module1.apf(target);
+            Module1.DestroyIniKey(target);
         }
     }
 }
@@ -139,7 +139,7 @@ namespace std
         [SpecialName]
         public static unsafe void CopyFrom(NativeNode* target, NativeNode* source)
         {
-            Module1.apo(target, source);
+            Module1.CopyNativeNode(target, source);
         }
     }
 }
@@ -154,7 +154,7 @@ namespace std
         [SpecialName]
         public static unsafe void CopyFrom(NativeItem* target, NativeItem* source)
         {
-            Module1.apw(target, source);
+            Module1.CopyNativeItem(target, source);
         }
     }
 }
