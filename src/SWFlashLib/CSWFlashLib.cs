@@ -40,21 +40,16 @@ namespace SWFlashLib
 		{
 			unsafe
 			{
-				Module1.FreeNative((void *) m_szSWFOutputDirPath);
-				Module1.FreeNative((void *) m_szSWFLASHDirPath);
-				Module1.FreeNative((void *) m_szSWFStationIniPath);
-				Module1.FreeNative((void *) m_szPkgIniPath);
+				Module1.FreeNative(m_szSWFOutputDirPath);
+				Module1.FreeNative(m_szSWFLASHDirPath);
+				Module1.FreeNative(m_szSWFStationIniPath);
+				Module1.FreeNative(m_szPkgIniPath);
 			}
 		}
 		
 		public unsafe CFlashCommonData * GetSWFDataPtr()
 		{
-			CFlashCommonData * result = null;
-			unsafe
-			{
-				result = m_psSWFData;
-			}
-			return result;
+			return m_psSWFData;
 		}
 		
 		public void _SWFlashLibInit()
@@ -94,7 +89,7 @@ namespace SWFlashLib
 				_m_psSWFData.iNumOfModems = *(int *) ((int)m_psSWFData);
 				// The array length and the loop bound both come from the count at offset 0, so the
 				// modem list always matches iNumOfModems.
-				_m_psSWFData.asModemInfoList = (_CFlashCommonData.ModemInfo[]) System.Array.CreateInstance(typeof(_CFlashCommonData.ModemInfo), *(int *) ((int)m_psSWFData));
+				_m_psSWFData.asModemInfoList = new _CFlashCommonData.ModemInfo[*(int *) ((int)m_psSWFData)];
 				for (int i = 0; i < *(int *) ((int)m_psSWFData); i = i + 1)
 				{
 					_m_psSWFData.asModemInfoList[i] = new _CFlashCommonData.ModemInfo();
@@ -143,8 +138,7 @@ namespace SWFlashLib
 			unsafe
 			{
 				*(int *) ((int)m_psSWFData + 444) = c.bGuiMode;
-				System.IntPtr intPtr = c.hGuiWnd;
-				*(int *) ((int)m_psSWFData + 480) = intPtr.ToInt32();
+				*(int *) ((int)m_psSWFData + 480) = c.hGuiWnd.ToInt32();
 				*(int *) ((int)m_psSWFData + 488) = c.nErrorCode;
 				// StringToHGlobalAnsi returns IntPtr.Zero for a null string and maps characters
 				// outside the ANSI code page to substitutes.
@@ -288,14 +282,12 @@ namespace SWFlashLib
 		
 		public int _GetSWFDetectedModemType()
 		{
-			int result = 0;
 			unsafe
 			{
 				// The type is read from record offset 36 of the slot chosen by
 				// GetFirstDetectedModemIndex.
-				result = *(int *) ((int)m_psSWFData + 4 + GetFirstDetectedModemIndex() * 48 + 36);
+				return *(int *) ((int)m_psSWFData + 4 + GetFirstDetectedModemIndex() * 48 + 36);
 			}
-			return result;
 		}
 		
 		public void _SetForce(int bForce)
@@ -341,7 +333,7 @@ namespace SWFlashLib
 		public void Dispose()
 		{
 			Dispose(true);
-			System.GC.SuppressFinalize((object)this);
+			System.GC.SuppressFinalize(this);
 		}
 	}
 }
