@@ -83,9 +83,7 @@ namespace SWFlashLib
 				// string for a null pointer.
 				_m_psSWFData.strCurrentScanCOM = new string(Module1.GetAnsiChars((NativeAnsiString *) ((int)m_psSWFData + 416)));
 				_m_psSWFData.strUmapFilename = new string(Module1.GetAnsiChars((NativeAnsiString *) ((int)m_psSWFData + 420)));
-				// Slot 110 of an int view is byte offset 440 (110 * 4), the same field that
-				// _SetForce writes.
-				_m_psSWFData.bForce = ((int *) ((int)m_psSWFData))[110];
+				_m_psSWFData.bForce = *(int *) ((int)m_psSWFData + 440);
 				_m_psSWFData.iNumOfModems = *(int *) ((int)m_psSWFData);
 				// The array length and the loop bound both come from the count at offset 0, so the
 				// modem list always matches iNumOfModems.
@@ -220,13 +218,13 @@ namespace SWFlashLib
 				// The branch re-reads the mode just stored. Mode 1 keeps the text inline at 528,
 				// and mode 2 treats it as a file path at 436. Any other mode stores only the mode
 				// value.
-				if (*(int *) ((int)m_psSWFData + 524) == 1)
+				if (*(int *) ((int)m_psSWFData + 524) == (int)IMSI_MODE.IMSI_NUMBER)
 				{
 					_m_psSWFData.strIMSIData = pstrIMSIData;
 					System.IntPtr intPtr = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(pstrIMSIData);
 					Module1.AssignAnsiString((NativeHandle *) ((int)m_psSWFData + 528), (sbyte *) intPtr.ToPointer());
 				}
-				else if (*(int *) ((int)m_psSWFData + 524) == 2)
+				else if (*(int *) ((int)m_psSWFData + 524) == (int)IMSI_MODE.IMSI_FILE)
 				{
 					_m_psSWFData.strIMSIdataFile = pstrIMSIData;
 					System.IntPtr intPtr2 = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(pstrIMSIData);
