@@ -140,10 +140,10 @@ namespace SWFlashLib
 				*(int *) ((int)m_psSWFData + 488) = c.nErrorCode;
 				// StringToHGlobalAnsi returns IntPtr.Zero for a null string and maps characters
 				// outside the ANSI code page to substitutes.
-				System.IntPtr intPtr2 = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(c.strLogFilePath);
-				Module1.AssignAnsiString((NativeHandle *) ((int)m_psSWFData + 400), (sbyte *) intPtr2.ToPointer());
-				System.IntPtr intPtr3 = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(c.strCommandLine);
-				Module1.AssignAnsiString((NativeHandle *) ((int)m_psSWFData + 532), (sbyte *) intPtr3.ToPointer());
+				System.IntPtr ansiLogFilePath = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(c.strLogFilePath);
+				Module1.AssignAnsiString((NativeHandle *) ((int)m_psSWFData + 400), (sbyte *) ansiLogFilePath.ToPointer());
+				System.IntPtr ansiCommandLine = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(c.strCommandLine);
+				Module1.AssignAnsiString((NativeHandle *) ((int)m_psSWFData + 532), (sbyte *) ansiCommandLine.ToPointer());
 			}
 		}
 		
@@ -227,8 +227,8 @@ namespace SWFlashLib
 				else if (*(int *) ((int)m_psSWFData + 524) == (int)IMSI_MODE.IMSI_FILE)
 				{
 					_m_psSWFData.strIMSIdataFile = pstrIMSIData;
-					System.IntPtr intPtr2 = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(pstrIMSIData);
-					Module1.AssignAnsiString((NativeHandle *) ((int)m_psSWFData + 436), (sbyte *) intPtr2.ToPointer());
+					System.IntPtr intPtr = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(pstrIMSIData);
+					Module1.AssignAnsiString((NativeHandle *) ((int)m_psSWFData + 436), (sbyte *) intPtr.ToPointer());
 				}
 			}
 		}
