@@ -142,8 +142,10 @@ namespace SWFlashLib
 				// outside the ANSI code page to substitutes.
 				System.IntPtr ansiLogFilePath = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(c.strLogFilePath);
 				Module1.AssignAnsiString((NativeHandle *) ((int)m_psSWFData + 400), (sbyte *) ansiLogFilePath.ToPointer());
+				System.Runtime.InteropServices.Marshal.FreeHGlobal(ansiLogFilePath);
 				System.IntPtr ansiCommandLine = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(c.strCommandLine);
 				Module1.AssignAnsiString((NativeHandle *) ((int)m_psSWFData + 532), (sbyte *) ansiCommandLine.ToPointer());
+				System.Runtime.InteropServices.Marshal.FreeHGlobal(ansiCommandLine);
 			}
 		}
 		
@@ -158,6 +160,7 @@ namespace SWFlashLib
 				_m_psSWFData.strPRIPath = pstrPRIPath;
 				System.IntPtr intPtr = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(pstrPRIPath);
 				Module1.AssignAnsiString((NativeHandle *) ((int)m_psSWFData + 456), (sbyte *) intPtr.ToPointer());
+				System.Runtime.InteropServices.Marshal.FreeHGlobal(intPtr);
 			}
 		}
 		
@@ -168,6 +171,7 @@ namespace SWFlashLib
 				_m_psSWFData.strPRIName = pstrPRIName;
 				System.IntPtr intPtr = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(pstrPRIName);
 				Module1.AssignAnsiString((NativeHandle *) ((int)m_psSWFData + 460), (sbyte *) intPtr.ToPointer());
+				System.Runtime.InteropServices.Marshal.FreeHGlobal(intPtr);
 			}
 		}
 		
@@ -187,6 +191,7 @@ namespace SWFlashLib
 				_m_psSWFData.strSKU = pstrCDMASKU;
 				System.IntPtr intPtr = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(pstrCDMASKU);
 				Module1.AssignAnsiString((NativeHandle *) ((int)m_psSWFData + 468), (sbyte *) intPtr.ToPointer());
+				System.Runtime.InteropServices.Marshal.FreeHGlobal(intPtr);
 			}
 		}
 		
@@ -197,6 +202,7 @@ namespace SWFlashLib
 				_m_psSWFData.strOutputFilesDirPath = pstrOutputFilesDirPath;
 				System.IntPtr intPtr = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(pstrOutputFilesDirPath);
 				Module1.AssignAnsiString((NativeHandle *) ((int)m_psSWFData + 508), (sbyte *) intPtr.ToPointer());
+				System.Runtime.InteropServices.Marshal.FreeHGlobal(intPtr);
 			}
 		}
 		
@@ -223,12 +229,14 @@ namespace SWFlashLib
 					_m_psSWFData.strIMSIData = pstrIMSIData;
 					System.IntPtr intPtr = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(pstrIMSIData);
 					Module1.AssignAnsiString((NativeHandle *) ((int)m_psSWFData + 528), (sbyte *) intPtr.ToPointer());
+					System.Runtime.InteropServices.Marshal.FreeHGlobal(intPtr);
 				}
 				else if (*(int *) ((int)m_psSWFData + 524) == (int)IMSI_MODE.IMSI_FILE)
 				{
 					_m_psSWFData.strIMSIdataFile = pstrIMSIData;
 					System.IntPtr intPtr = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(pstrIMSIData);
 					Module1.AssignAnsiString((NativeHandle *) ((int)m_psSWFData + 436), (sbyte *) intPtr.ToPointer());
+					System.Runtime.InteropServices.Marshal.FreeHGlobal(intPtr);
 				}
 			}
 		}
@@ -240,6 +248,7 @@ namespace SWFlashLib
 				_m_psSWFData.strCurrentScanCOM = pstrCom;
 				System.IntPtr intPtr = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(pstrCom);
 				Module1.AssignAnsiString((NativeHandle *) ((int)m_psSWFData + 416), (sbyte *) intPtr.ToPointer());
+				System.Runtime.InteropServices.Marshal.FreeHGlobal(intPtr);
 			}
 		}
 		
@@ -250,6 +259,7 @@ namespace SWFlashLib
 				_m_psSWFData.strUmapFilename = pstrUmapFilename;
 				System.IntPtr intPtr = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(pstrUmapFilename);
 				Module1.AssignAnsiString((NativeHandle *) ((int)m_psSWFData + 420), (sbyte *) intPtr.ToPointer());
+				System.Runtime.InteropServices.Marshal.FreeHGlobal(intPtr);
 			}
 		}
 		
@@ -325,6 +335,11 @@ namespace SWFlashLib
 			if (disposing)
 			{
 				FreePaths();
+				unsafe
+				{
+					Module1.FreeNative(m_psSWFData);
+					m_psSWFData = null;
+				}
 			}
 		}
 		
